@@ -1,0 +1,10 @@
+using System;
+using System.Threading.Tasks;
+
+namespace Butterfly.Common
+{
+    public interface IUnitOfWork
+    {
+        Task ExecuteAsync(Func<Task> action);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Butterfly.Sqllite
+{
+    public interface IDataInitializer
+    {
+        Task InitAsync();
+    }
+}
