@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
@@ -52,6 +53,7 @@ namespace Butterfly.Sqllite
                     .ToList();
 
                 IQueryable<T> query = source.AsQueryable().AsEnumerable().AsQueryable();
+                IOrderedQueryable<T> ordered = null;
 
                 foreach (var sortColumn in sortColumns)
                 {
@@ -62,15 +64,19 @@ namespace Butterfly.Sqllite
 
                     if (!sortColumn.Item2)
                     {
-                        query = query.OrderByDescending(x => typeof(T).GetProperty(sortColumn.Item1).GetValue(x));
+                        // The first column orders the rows and each later one breaks their ties.
+                        query = ordered = ordered == null ? query.OrderByDescending(lambda) : ordered.ThenByDescending(lambda);
                     }
                     else
                     {
-                        query = query.OrderBy(x => typeof(T).GetProperty(sortColumn.Item1).GetValue(x));
+                        query = ordered = ordered == null ? query.OrderBy(lambda) : ordered.ThenBy(lambda);
                     }
                 }
 
-                var filter = Expression.Constant(null, typeof(object));
+                // Value is converted to the property's own type, so "1950" compares with an int property.
+                static Expression ValueOf(MemberExpression property, string value)
+                    => Expression.Constant(Convert.ChangeType(value, Nullable.GetUnderlyingType(property.Type) ?? property.Type,
+                        CultureInfo.InvariantCulture), property.Type);
 
                 // Only criteria that have an Operation are applied, and each one adds another
                 // Where.
@@ -78,18 +84,18 @@ namespace Butterfly.Sqllite
                  .ToList())
                 {
                     var parameter = Expression.Parameter(typeof(T));
-                    var propertyFilter = Expression.Convert(Expression.Property(parameter, item.Property), typeof(object));
+                    var propertyFilter = Expression.Property(parameter, item.Property);
                     Expression targetValue;
                     switch (item.Operation)
                     {
                         case "equals":
-                            targetValue = Expression.Equal(propertyFilter, filter);
+                            targetValue = Expression.Equal(propertyFilter, ValueOf(propertyFilter, item.Value));
                             break;
                         case "greaterthan":
-                            targetValue = Expression.GreaterThan(propertyFilter, filter);
+                            targetValue = Expression.GreaterThan(propertyFilter, ValueOf(propertyFilter, item.Value));
                             break;
                         case "lessthan":
-                            targetValue = Expression.LessThan(propertyFilter, filter);
+                            targetValue = Expression.LessThan(propertyFilter, ValueOf(propertyFilter, item.Value));
                             break;
                         case "contains":
                             // "contains" compares against the property's ToString(), so non-string
