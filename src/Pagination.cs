@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
@@ -52,7 +51,7 @@ namespace Butterfly.Sqllite
                     .SelectMany(x => x.SortColumns)
                     .ToList();
 
-                IQueryable<T> query = source.AsQueryable().AsEnumerable().AsQueryable();
+                IQueryable<T> query = source;
                 IOrderedQueryable<T> ordered = null;
 
                 foreach (var sortColumn in sortColumns)
