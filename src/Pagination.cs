@@ -84,29 +84,29 @@ namespace Butterfly.Sqllite
                 {
                     var parameter = Expression.Parameter(typeof(T));
                     var propertyFilter = Expression.Property(parameter, item.Property);
-                    Expression targetValue;
+                    Expression condition;
                     switch (item.Operation)
                     {
                         case "equals":
-                            targetValue = Expression.Equal(propertyFilter, ValueOf(propertyFilter, item.Value));
+                            condition = Expression.Equal(propertyFilter, ValueOf(propertyFilter, item.Value));
                             break;
                         case "greaterthan":
-                            targetValue = Expression.GreaterThan(propertyFilter, ValueOf(propertyFilter, item.Value));
+                            condition = Expression.GreaterThan(propertyFilter, ValueOf(propertyFilter, item.Value));
                             break;
                         case "lessthan":
-                            targetValue = Expression.LessThan(propertyFilter, ValueOf(propertyFilter, item.Value));
+                            condition = Expression.LessThan(propertyFilter, ValueOf(propertyFilter, item.Value));
                             break;
                         case "contains":
                             // "contains" compares against the property's ToString(), so non-string
                             // properties match on their text form.
-                            targetValue = Expression.Call(Expression.Call(propertyFilter, "ToString", null), "Contains", null,
+                            condition = Expression.Call(Expression.Call(propertyFilter, "ToString", null), "Contains", null,
                                     Expression.Constant(item.Value));
                             break;
                         default:
                             // Any operation name other than the four matched here is rejected.
                             throw new ArgumentException($"Invalid filter operation '{item.Operation}'.");
                     }
-                    var lambdaFilter = Expression.Lambda<Func<T, bool>>(targetValue, parameter);
+                    var lambdaFilter = Expression.Lambda<Func<T, bool>>(condition, parameter);
                     query = query.Where(lambdaFilter);
                 }
 
